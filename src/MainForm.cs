@@ -102,7 +102,7 @@ namespace SMSGateway
 				ms = new MemoryInfo.MEMORYSTATUS();
 				m = new MemoryInfo();
 	
-				string path=Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase),"stat.txt");
+				string path=Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),"stat.txt");
 				if(File.Exists(path))
 				{
 					TextReader tr=new StreamReader(path);
@@ -411,7 +411,7 @@ namespace SMSGateway
                 {
                     // The sent total is rewritten after every run so it survives the daily reboot;
                     // the constructor reads it back from the first line of the same file.
-                    string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase), "stat.txt");
+                    string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "stat.txt");
                     TextWriter tw = new StreamWriter(path, false);
                     try
                     {

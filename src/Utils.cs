@@ -132,7 +132,7 @@ namespace SMSGateway
         {
             try
             {
-                string filename =  Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase), "errors.txt"); ;
+                string filename =  Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "errors.txt"); ;
                 using (TextWriter writer = new StreamWriter(filename,true))
                 {
                     writer.WriteLine(Message);

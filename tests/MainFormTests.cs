@@ -1,6 +1,8 @@
 using System;
+using System.Data.SqlClient;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using NUnit.Framework;
 using SMSGateway;
@@ -9,12 +11,15 @@ namespace SMSGateway.Tests
 {
     /// <summary>
     /// Drives MainForm as Program does: the form is constructed and shown, and its handlers are
-    /// invoked directly (private ones by reflection, buttons by PerformClick).
+    /// invoked directly (private ones by reflection, buttons by PerformClick). The SQL Server and web
+    /// stand-ins run beside the tests.
     /// </summary>
     [TestFixture]
     public class MainFormTests
     {
         private MainForm form;
+        private static readonly string binPath = Path.GetDirectoryName(typeof(MainForm).Assembly.Location);
+        private static readonly string statFile = Path.Combine(binPath, "stat.txt");
 
         private T Field<T>(string name)
         {
@@ -27,6 +32,40 @@ namespace SMSGateway.Tests
             form.Show();
         }
 
+        private void Tick()
+        {
+            typeof(MainForm).GetMethod("timer1_Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+        }
+
+        private string Log(string listView)
+        {
+            string text = "";
+            foreach (ListViewItem item in Field<ListView>(listView).Items) text += item.Text + "\n";
+            return text;
+        }
+
+        private void ClickOnExitTab(string button)
+        {
+            Field<TabControl>("tabControl1").SelectedTab = Field<TabPage>("tabPage4");
+            Field<Button>(button).PerformClick();
+        }
+
+        private static object Sql(string sql, params object[] values)
+        {
+            using (SqlConnection connection = new SqlConnection(MainForm.SqlConnectionString))
+            {
+                connection.Open();
+                SqlCommand command = new SqlCommand(sql, connection);
+                for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
+                return command.ExecuteScalar();
+            }
+        }
+
+        private static void AddJob(int id, string mobile, string message)
+        {
+            Sql("insert into notification_log (id, mobile, message) values (@p0, @p1, @p2)", id, mobile, message);
+        }
+
         [TearDown]
         public void StopGateway()
         {
@@ -37,16 +76,82 @@ namespace SMSGateway.Tests
         }
 
         [Test]
-        public void StartOpensTheWindowAndStartsTheGateway()
+        public void StartShowsAddressConnectionAndDeliveredCount()
         {
+            File.WriteAllText(statFile, "41\n");
             Start();
 
             Assert.IsFalse(Field<Button>("cmdStart").Enabled);
             Assert.IsTrue(Field<Button>("cmdStop").Enabled);
-            Assert.IsTrue(MainForm.GatewayEnabled);
             Assert.IsFalse(Field<PictureBox>("ErrorImage").Visible);
             Assert.IsFalse(MainForm.SilentMode);
             Assert.AreEqual(6, Field<TabControl>("tabControl1").TabPages.Count);
+            Assert.AreEqual("IP Address: 127.0.0.1", Field<Label>("lblIP").Text);
+            StringAssert.StartsWith("Data Source=db.gateway.example,1444;", Field<Label>("lblSQL").Text);
+            Assert.AreEqual("SMS delivered: 41", Field<Label>("lblSMS").Text);
+        }
+
+        [Test]
+        public void RunSendsJobsAndLeavesAFailedSendForTheNextRun()
+        {
+            Start();
+            Sql("delete from notification_log");
+            AddJob(1, "+36301111111", "Hello");
+            AddJob(2, "+36302222222", "World");
+            AddJob(3, "", "No number");
+            int delivered = MainForm.SMScount;
+
+            Tick();
+
+            StringAssert.Contains("Number of jobs: 3", Log("listView2"));
+            StringAssert.Contains("Message sent to: +36301111111 Hello", Log("listView3"));
+            StringAssert.Contains("Message sent to: +36302222222 World", Log("listView3"));
+            StringAssert.Contains("Send error:  No number 9 (chars)", Log("listView4"));
+            Assert.IsTrue(Field<PictureBox>("ErrorImage").Visible);
+            Assert.AreEqual(3, Sql("select id from sms_notifications"));
+            Assert.AreEqual(1L, Sql("select count(*) from sms_notifications"));
+            Assert.AreEqual(delivered + 2, MainForm.SMScount);
+            Assert.AreEqual("SMS delivered: " + (delivered + 2), Field<Label>("lblSMS").Text);
+            Assert.AreEqual((delivered + 2).ToString(), File.ReadAllLines(statFile)[0]);
+        }
+
+        [Test]
+        public void DatabaseErrorIsLoggedUntilClearError()
+        {
+            Start();
+            Sql("drop view sms_notifications");
+            try
+            {
+                Tick();
+            }
+            finally
+            {
+                Sql(Regex.Split(File.ReadAllText(Path.Combine(binPath, "schema.sql")), "^GO", RegexOptions.Multiline)[1]);
+            }
+
+            StringAssert.Contains("Refresh error: ", Log("listView4"));
+            Assert.IsTrue(Field<PictureBox>("ErrorImage").Visible);
+            ClickOnExitTab("cmdClearError");
+            Assert.IsFalse(Field<PictureBox>("ErrorImage").Visible);
+        }
+
+        [Test]
+        public void StopServiceHoldsTheJobsUntilStartService()
+        {
+            Start();
+            Sql("delete from notification_log");
+            AddJob(4, "+36304444444", "Later");
+
+            Field<Button>("cmdStop").PerformClick();
+            Tick();
+            Assert.AreEqual(0, Field<ListView>("listView1").Items.Count);
+            Assert.AreEqual(1L, Sql("select count(*) from sms_notifications"));
+            Assert.IsTrue(Field<Button>("cmdStart").Enabled);
+
+            Field<Button>("cmdStart").PerformClick();
+            Tick();
+            Assert.AreEqual(0L, Sql("select count(*) from sms_notifications"));
+            Assert.IsFalse(Field<Button>("cmdStart").Enabled);
         }
     }
 }
