@@ -228,7 +228,7 @@ namespace SMSGateway
                 reader.Close();
                 streamWriter.Close();
 
-                httpRequest.GetResponse();
+                httpRequest.GetResponse().Close();
             }
             catch (Exception ex)
             {
@@ -266,7 +266,7 @@ namespace SMSGateway
 
 
                 httpWriteStream.Close();
-                httpRequest.GetResponse();
+                httpRequest.GetResponse().Close();
             }
             catch (Exception ex)
             {
