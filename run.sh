@@ -10,7 +10,7 @@ for project in stubs/*/*.csproj src/SMSGateway.csproj tests/SMSGateway.Tests.csp
 done
 
 # The gateway's host names point at this machine through stubs/hosts.
-export LD_PRELOAD=libnss_wrapper.so NSS_WRAPPER_HOSTS=$PWD/stubs/hosts
+export LD_PRELOAD="libnss_wrapper.so${LD_PRELOAD:+ $LD_PRELOAD}" NSS_WRAPPER_HOSTS=$PWD/stubs/hosts
 cd bin
 start_stand_ins() {
     mono TdsServer.exe "$1" & pids=$!

@@ -788,6 +788,7 @@ namespace SMSGateway
             // 
             // timer2
             // 
+            this.timer2.Enabled = true;
             this.timer2.Interval = 86400000;
             this.timer2.Tick += new System.EventHandler(this.timer2_Tick);
             // 

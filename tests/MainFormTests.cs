@@ -3,6 +3,7 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Windows.Forms;
 using NUnit.Framework;
 using SMSGateway;
@@ -73,13 +74,14 @@ namespace SMSGateway.Tests
             Field<Button>("cmdStop").PerformClick();
             form.Dispose();
             form = null;
+            File.Delete(statFile);
         }
 
         [Test]
         public void StartShowsAddressConnectionAndDeliveredCount()
         {
             File.WriteAllText(statFile, "41\n");
-            Start();
+            string report = UtilsTests.DeviceReport(Start);
 
             Assert.IsFalse(Field<Button>("cmdStart").Enabled);
             Assert.IsTrue(Field<Button>("cmdStop").Enabled);
@@ -89,6 +91,56 @@ namespace SMSGateway.Tests
             Assert.AreEqual("IP Address: 127.0.0.1", Field<Label>("lblIP").Text);
             StringAssert.StartsWith("Data Source=db.gateway.example,1444;", Field<Label>("lblSQL").Text);
             Assert.AreEqual("SMS delivered: 41", Field<Label>("lblSMS").Text);
+            StringAssert.Contains("coredll: SetDevicePower BKL1: flags 0x1 state D0\n" +
+                "coredll: SetSystemPowerState (null) flags 0x10000 options 0x1000\n", report);
+        }
+
+        [Test]
+        public void InfoShowsFreeMemory()
+        {
+            Start();
+            form.RefreshFreeMem();
+
+            ProgressBar bar = Field<ProgressBar>("pbMem");
+            StringAssert.IsMatch("^[0-9]+ KB free memory$", Field<Label>("lblFreeMem").Text);
+            Assert.AreEqual(Field<Label>("lblFreeMem").Text, bar.Value + " KB free memory");
+            Assert.Greater(bar.Value, 0);
+            Assert.LessOrEqual(bar.Value, bar.Maximum);
+        }
+
+        [Test]
+        public void ExitTabButtonsAndRefusedClose()
+        {
+            Start();
+            ClickOnExitTab("cmdTestSound");
+            StringAssert.Contains("coredll: SetSystemPowerState (null) flags 0x800000 options 0x1000\n",
+                UtilsTests.DeviceReport(() => ClickOnExitTab("cmdReboot")));
+
+            form.Close();
+            Assert.IsTrue(form.Visible);
+
+            try
+            {
+                ClickOnExitTab("button1");
+                Assert.Fail("Exit did not end the thread");
+            }
+            catch (ThreadAbortException)
+            {
+                Thread.ResetAbort();
+            }
+            Assert.IsFalse(MainForm.GatewayEnabled);
+        }
+
+        [Test]
+        public void DailyTimerSoftResets()
+        {
+            Start();
+            System.Windows.Forms.Timer timer2 = Field<System.Windows.Forms.Timer>("timer2");
+            Assert.IsTrue(timer2.Enabled);
+            Assert.AreEqual(86400000, timer2.Interval);
+
+            string report = UtilsTests.DeviceReport(() => typeof(MainForm).GetMethod("timer2_Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty }));
+            StringAssert.Contains("coredll: SetSystemPowerState (null) flags 0x800000 options 0x1000\n", report);
         }
 
         [Test]
