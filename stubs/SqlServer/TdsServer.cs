@@ -119,20 +119,20 @@ class TdsServer
     static void Send(Stream stream, byte[] answer)
     {
         byte id = 1;
-        for (int offset = 0; offset < answer.Length || offset == 0; offset += 4088)
+        int offset = 0;
+        do
         {
             int length = Math.Min(4088, answer.Length - offset);
-            bool last = offset + length >= answer.Length;
             byte[] packet = new byte[8 + length];
             packet[0] = 0x04;
-            packet[1] = (byte)(last ? 1 : 0);
+            packet[1] = (byte)(offset + length == answer.Length ? 1 : 0);
             packet[2] = (byte)(packet.Length >> 8);
             packet[3] = (byte)packet.Length;
             packet[6] = id++;
             Array.Copy(answer, offset, packet, 8, length);
             stream.Write(packet, 0, packet.Length);
-            if (last) break;
-        }
+            offset += length;
+        } while (offset < answer.Length);
     }
 
     static object ReadValue(BinaryReader r)
