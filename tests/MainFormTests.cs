@@ -33,9 +33,9 @@ namespace SMSGateway.Tests
             form.Show();
         }
 
-        private void Tick()
+        private void Tick(string timer = "timer1")
         {
-            typeof(MainForm).GetMethod("timer1_Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+            typeof(MainForm).GetMethod(timer + "_Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
         }
 
         private string Log(string listView)
@@ -139,7 +139,7 @@ namespace SMSGateway.Tests
             Assert.IsTrue(timer2.Enabled);
             Assert.AreEqual(86400000, timer2.Interval);
 
-            string report = UtilsTests.DeviceReport(() => typeof(MainForm).GetMethod("timer2_Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty }));
+            string report = UtilsTests.DeviceReport(() => Tick("timer2"));
             StringAssert.Contains("coredll: SetSystemPowerState (null) flags 0x800000 options 0x1000\n", report);
         }
 
