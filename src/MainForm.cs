@@ -281,11 +281,14 @@ namespace SMSGateway
 			}
 			// Closes the connection if an exception left it open, so the next Open on the shared
 			// connection does not fail.
-			try
+			finally
 			{
-				if (SqlServer.State == ConnectionState.Open) SqlServer.Close();
+				try
+				{
+					if (SqlServer.State == ConnectionState.Open) SqlServer.Close();
+				}
+				catch { }
 			}
-			catch { }
 
 			SQLImage.Visible=false;
 			Application.DoEvents();
@@ -316,6 +319,10 @@ namespace SMSGateway
             {
                 AddErrorMessage("Mark job error: " + n.Message);
                 ErrorImage.Visible = true;
+            }
+            finally
+            {
+                if (SqlServer.State == ConnectionState.Open) SqlServer.Close();
             }
             SQLImage.Visible = false;
             Application.DoEvents();

@@ -57,7 +57,7 @@ namespace SMSGateway.Tests
             {
                 connection.Open();
                 SqlCommand command = new SqlCommand(sql, connection);
-                for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
+                for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
                 return command.ExecuteScalar();
             }
         }
@@ -165,6 +165,30 @@ namespace SMSGateway.Tests
             Assert.AreEqual(delivered + 2, MainForm.SMScount);
             Assert.AreEqual("SMS delivered: " + (delivered + 2), Field<Label>("lblSMS").Text);
             Assert.AreEqual((delivered + 2).ToString(), File.ReadAllLines(statFile)[0]);
+        }
+
+        [Test]
+        public void AFailedFetchOrMarkLeavesTheConnectionClosedForTheNextRun()
+        {
+            Start();
+            Sql("delete from notification_log");
+            AddJob(5, null, "No number");
+            Tick();
+            Sql("delete from notification_log");
+            AddJob(6, "+36306666666", "Once");
+            Sql("create trigger fail_once before update on notification_log begin select raise(abort, 'Timeout expired'); end");
+            try
+            {
+                Tick();
+            }
+            finally
+            {
+                Sql("drop trigger fail_once");
+            }
+            StringAssert.Contains("Mark job error: ", Log("listView4"));
+
+            Tick();
+            Assert.AreEqual(0L, Sql("select count(*) from sms_notifications"));
         }
 
         [Test]
