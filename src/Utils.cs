@@ -338,6 +338,7 @@ namespace SMSGateway
                 {
                     sbHTML.Append(line);
                     line = StreamReader.ReadLine();
+                    if (line != null) sbHTML.Append("\r\n");
                 }
 
                 StreamReader.Close();

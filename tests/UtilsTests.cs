@@ -120,7 +120,7 @@ namespace SMSGateway.Tests
             Assert.AreEqual("", utils.PUTFile(local, server + "/text.txt"));
             utils.GETFile(copy, server + "/text.txt");
             Assert.AreEqual("first line\nsecond line\n", File.ReadAllText(copy));
-            Assert.AreEqual("first linesecond line", utils.GETWebPage(server + "/text.txt"));
+            Assert.AreEqual("first line\r\nsecond line", utils.GETWebPage(server + "/text.txt"));
 
             Assert.IsTrue(utils.DeleteFile(copy));
             Assert.IsFalse(File.Exists(copy));

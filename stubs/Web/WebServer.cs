@@ -23,9 +23,9 @@ class WebServer
                     answer = context.Request.RemoteEndPoint.Address.ToString();
                     break;
                 case "/getdatetime.asp":
-                    // UTC time | time zone | UTC offset | local time, each time as yyyy.M.d H:m:s.
+                    // Lines of UTC time, time zone, UTC offset and local time, each time as yyyy.M.d H:m:s.
                     DateTime now = DateTime.Now;
-                    answer = string.Join("|", now.ToUniversalTime().ToString("yyyy.M.d H:m:s", CultureInfo.InvariantCulture),
+                    answer = string.Join("\r\n", now.ToUniversalTime().ToString("yyyy.M.d H:m:s", CultureInfo.InvariantCulture),
                         TimeZoneInfo.Local.Id, TimeZoneInfo.Local.GetUtcOffset(now).ToString(),
                         now.ToString("yyyy.M.d H:m:s", CultureInfo.InvariantCulture));
                     break;
