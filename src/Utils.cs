@@ -219,14 +219,20 @@ namespace SMSGateway
                 StreamWriter streamWriter = new StreamWriter(httpWriteStream);
 
                 StreamReader reader = new StreamReader(localFile);
-                string line = reader.ReadLine();
-                while (line != null)
+                try
                 {
-                    streamWriter.WriteLine(line);
-                    line = reader.ReadLine();
+                    string line = reader.ReadLine();
+                    while (line != null)
+                    {
+                        streamWriter.WriteLine(line);
+                        line = reader.ReadLine();
+                    }
                 }
-                reader.Close();
-                streamWriter.Close();
+                finally
+                {
+                    reader.Close();
+                    streamWriter.Close();
+                }
 
                 httpRequest.GetResponse().Close();
             }
@@ -251,21 +257,23 @@ namespace SMSGateway
 
 
                 FileStream filestream  = new FileStream(localFile, FileMode.Open);
-
-                // Transmit the file in blocks.
-                byte[] RawBuffer = new byte[4096];
-                int Bytes_Read = filestream.Read(RawBuffer, 0, RawBuffer.Length);
-                while (Bytes_Read > 0)
+                try
                 {
-                    httpWriteStream.Write(RawBuffer, 0, Bytes_Read);
-                    // Fill the buffer again.
-                    Bytes_Read = filestream.Read(RawBuffer, 0, RawBuffer.Length);
+                    // Transmit the file in blocks.
+                    byte[] RawBuffer = new byte[4096];
+                    int Bytes_Read = filestream.Read(RawBuffer, 0, RawBuffer.Length);
+                    while (Bytes_Read > 0)
+                    {
+                        httpWriteStream.Write(RawBuffer, 0, Bytes_Read);
+                        // Fill the buffer again.
+                        Bytes_Read = filestream.Read(RawBuffer, 0, RawBuffer.Length);
+                    }
                 }
-                                                  
-                filestream.Close();
-
-
-                httpWriteStream.Close();
+                finally
+                {
+                    filestream.Close();
+                    httpWriteStream.Close();
+                }
                 httpRequest.GetResponse().Close();
             }
             catch (Exception ex)
@@ -284,15 +292,20 @@ namespace SMSGateway
             Stream httpReadStream = httpResponse.GetResponseStream();
             StreamReader streamReader = new StreamReader(httpReadStream);
             StreamWriter streamWriter = new StreamWriter(localFile);
-
-            string line = streamReader.ReadLine();
-            while (line != null)
+            try
             {
-                streamWriter.WriteLine(line);
-                line = streamReader.ReadLine();
+                string line = streamReader.ReadLine();
+                while (line != null)
+                {
+                    streamWriter.WriteLine(line);
+                    line = streamReader.ReadLine();
+                }
             }
-            streamReader.Close();
-            streamWriter.Close();
+            finally
+            {
+                streamReader.Close();
+                streamWriter.Close();
+            }
         }
 
         public void GETFileBinary(string localFile, string downloadUrl)
@@ -303,21 +316,24 @@ namespace SMSGateway
             HttpWebResponse httpResponse = (HttpWebResponse)httpRequest.GetResponse();
             Stream httpReadStream = httpResponse.GetResponseStream();
             FileStream  filestream = new FileStream(localFile, FileMode.Create);
-
-           
-            // Transmit the file in blocks.
-            byte[] RawBuffer = new byte[4096];
-            int Bytes_Read = httpReadStream.Read(RawBuffer, 0, RawBuffer.Length);
-            
-            while (Bytes_Read > 0)
+            try
             {
-                filestream.Write(RawBuffer, 0, Bytes_Read);
-                // Fill the buffer again.
-                Bytes_Read = httpReadStream.Read(RawBuffer, 0, RawBuffer.Length);
+                // Transmit the file in blocks.
+                byte[] RawBuffer = new byte[4096];
+                int Bytes_Read = httpReadStream.Read(RawBuffer, 0, RawBuffer.Length);
+
+                while (Bytes_Read > 0)
+                {
+                    filestream.Write(RawBuffer, 0, Bytes_Read);
+                    // Fill the buffer again.
+                    Bytes_Read = httpReadStream.Read(RawBuffer, 0, RawBuffer.Length);
+                }
             }
-                   
-            httpReadStream.Close();
-            filestream.Close();
+            finally
+            {
+                httpReadStream.Close();
+                filestream.Close();
+            }
            
         }
 
