@@ -105,14 +105,12 @@ namespace SMSGateway
 				string path=Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),"stat.txt");
 				if(File.Exists(path))
 				{
-					TextReader tr=new StreamReader(path);
-					try
+					using (TextReader tr=new StreamReader(path))
 					{
 						MainForm.SMScount=int.Parse(tr.ReadLine());
 						tr.Close();
 						lblSMS.Text = "SMS delivered: " + MainForm.SMScount.ToString();
 					}
-					finally {if(tr!=null) ((IDisposable)(tr)).Dispose();}
 				}
 
 
@@ -311,7 +309,7 @@ namespace SMSGateway
                 SqlServer.Open();
                 SqlCommand sqlcommand = new SqlCommand("update notification_log set processed = 1 where id = @id", SqlServer);
                 sqlcommand.Parameters.AddWithValue("@id", int.Parse(id));
-                int j = sqlcommand.ExecuteNonQuery();
+                sqlcommand.ExecuteNonQuery();
                 SqlServer.Close();
                 RefreshFreeMem();
             }
@@ -419,13 +417,11 @@ namespace SMSGateway
                     // The sent total is rewritten after every run so it survives the daily reboot;
                     // the constructor reads it back from the first line of the same file.
                     string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "stat.txt");
-                    TextWriter tw = new StreamWriter(path, false);
-                    try
+                    using (TextWriter tw = new StreamWriter(path, false))
                     {
                         tw.WriteLine(MainForm.SMScount.ToString());
                         tw.Close();
                     }
-                    finally { if (tw != null) ((IDisposable)(tw)).Dispose(); }
                 }
                 catch { }
             }
@@ -850,10 +846,6 @@ namespace SMSGateway
 		private void button1_Click_1(object sender, EventArgs e)
 		{
 			GatewayEnabled=false;
-			try
-			{
-			}
-			catch{}
 			// Ends the UI thread after stopping the gateway, which is how Exit shuts the program
 			// down.
 			Thread.CurrentThread.Abort();
