@@ -39,7 +39,7 @@ namespace SMSGateway
 		private System.Windows.Forms.ProgressBar pbMem;
 		private System.Windows.Forms.Label label1;
 		private System.Windows.Forms.TabPage tabPage4;
-		private System.Windows.Forms.Button button1;
+		private System.Windows.Forms.Button cmdExit;
 		private System.Windows.Forms.Label lblSMS;
         private Button cmdReboot;
         private Button cmdClearError;
@@ -64,13 +64,13 @@ namespace SMSGateway
 		public static string sVersion;
 		public static string SqlConnectionString;
 		public static SqlConnection SqlServer;
-		public static MemoryInfo.MEMORYSTATUS ms;
-		public static MemoryInfo m;
+		public static MemoryInfo.MEMORYSTATUS memoryStatus;
+		public static MemoryInfo memoryInfo;
         public static Sound AlertSound;
         public static bool SilentMode;
 
 
-		//	Form constructer
+		//	Form constructor
 
 		public MainForm()
 		{
@@ -99,8 +99,8 @@ namespace SMSGateway
                 lblSQL.Text=SqlConnectionString;
 				SqlServer = new SqlConnection(SqlConnectionString);
 
-				ms = new MemoryInfo.MEMORYSTATUS();
-				m = new MemoryInfo();
+				memoryStatus = new MemoryInfo.MEMORYSTATUS();
+				memoryInfo = new MemoryInfo();
 	
 				string path=Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),"stat.txt");
 				if(File.Exists(path))
@@ -124,7 +124,7 @@ namespace SMSGateway
 			catch
 			{
                 // Any startup failure shows the error icon but construction continues, so
-                // SqlServer or m may be left null for later calls.
+                // SqlServer or memoryInfo may be left null for later calls.
                 MessageBox.Show("Error occured while starting the program!","Error");
 				ErrorImage.Visible=true;	
 			}
@@ -160,7 +160,7 @@ namespace SMSGateway
             }
 
             // Starts the gateway straight away, as if Start had been pressed.
-            button1_Click(null, null);
+            cmdStart_Click(null, null);
         }
 
 		[DllImport("coredll", SetLastError=true)]
@@ -180,15 +180,15 @@ namespace SMSGateway
 		{
 			try
 			{
-				if (m.GetMemoryStatus(ref ms))
+				if (memoryInfo.GetMemoryStatus(ref memoryStatus))
 				{
 					// Memory is shown in KB; for example a dwTotalPhys of 65536000 bytes gives a
 					// maximum of 64000.
-					pbMem.Maximum=(int)Math.Round((decimal)ms.dwTotalPhys/1024);
+					pbMem.Maximum=(int)Math.Round((decimal)memoryStatus.dwTotalPhys/1024);
 					pbMem.Minimum=0;
-					pbMem.Value=(int)Math.Round((decimal)ms.dwAvailPhys/1024);
+					pbMem.Value=(int)Math.Round((decimal)memoryStatus.dwAvailPhys/1024);
 			
-					lblFreeMem.Text=Math.Round((decimal)ms.dwAvailPhys/1024).ToString()+" KB free memory";
+					lblFreeMem.Text=Math.Round((decimal)memoryStatus.dwAvailPhys/1024).ToString()+" KB free memory";
 				}
 			}
 			catch{}
@@ -272,9 +272,9 @@ namespace SMSGateway
 				RefreshFreeMem();
 				AddMessage("Number of jobs: " + Count.ToString());
 			}
-			catch (SqlException j)
+			catch (SqlException ex)
 			{
-				AddErrorMessage("Refresh error: " + j.Message);
+				AddErrorMessage("Refresh error: " + ex.Message);
 				ErrorImage.Visible = true;
 			}
 			// Closes the connection if an exception left it open, so the next Open on the shared
@@ -313,9 +313,9 @@ namespace SMSGateway
                 SqlServer.Close();
                 RefreshFreeMem();
             }
-            catch (SqlException n)
+            catch (SqlException ex)
             {
-                AddErrorMessage("Mark job error: " + n.Message);
+                AddErrorMessage("Mark job error: " + ex.Message);
                 ErrorImage.Visible = true;
             }
             finally
@@ -376,7 +376,7 @@ namespace SMSGateway
             }
         }
 
-        private void button1_Click(object sender, System.EventArgs e)
+        private void cmdStart_Click(object sender, System.EventArgs e)
 		{
 			GatewayEnabled=true;
 			timer1.Enabled=true;
@@ -484,7 +484,7 @@ namespace SMSGateway
             this.cmdTestSound = new System.Windows.Forms.Button();
             this.cmdReboot = new System.Windows.Forms.Button();
             this.cmdClearError = new System.Windows.Forms.Button();
-            this.button1 = new System.Windows.Forms.Button();
+            this.cmdExit = new System.Windows.Forms.Button();
             this.ErrorImage = new System.Windows.Forms.PictureBox();
             this.SQLImage = new System.Windows.Forms.PictureBox();
             this.timer2 = new System.Windows.Forms.Timer();
@@ -520,7 +520,7 @@ namespace SMSGateway
             this.cmdStart.Size = new System.Drawing.Size(89, 39);
             this.cmdStart.TabIndex = 4;
             this.cmdStart.Text = "Start service";
-            this.cmdStart.Click += new System.EventHandler(this.button1_Click);
+            this.cmdStart.Click += new System.EventHandler(this.cmdStart_Click);
             // 
             // cmdStop
             // 
@@ -723,7 +723,7 @@ namespace SMSGateway
             this.tabPage4.Controls.Add(this.cmdTestSound);
             this.tabPage4.Controls.Add(this.cmdReboot);
             this.tabPage4.Controls.Add(this.cmdClearError);
-            this.tabPage4.Controls.Add(this.button1);
+            this.tabPage4.Controls.Add(this.cmdExit);
             this.tabPage4.Location = new System.Drawing.Point(4, 25);
             this.tabPage4.Name = "tabPage4";
             this.tabPage4.Size = new System.Drawing.Size(230, 216);
@@ -759,15 +759,15 @@ namespace SMSGateway
             this.cmdClearError.Text = "Clear Error";
             this.cmdClearError.Click += new System.EventHandler(this.cmdClearError_Click);
             // 
-            // button1
+            // cmdExit
             // 
-            this.button1.Anchor = System.Windows.Forms.AnchorStyles.None;
-            this.button1.Location = new System.Drawing.Point(122, 74);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(102, 39);
-            this.button1.TabIndex = 8;
-            this.button1.Text = "Exit";
-            this.button1.Click += new System.EventHandler(this.button1_Click_1);
+            this.cmdExit.Anchor = System.Windows.Forms.AnchorStyles.None;
+            this.cmdExit.Location = new System.Drawing.Point(122, 74);
+            this.cmdExit.Name = "cmdExit";
+            this.cmdExit.Size = new System.Drawing.Size(102, 39);
+            this.cmdExit.TabIndex = 8;
+            this.cmdExit.Text = "Exit";
+            this.cmdExit.Click += new System.EventHandler(this.cmdExit_Click);
             // 
             // ErrorImage
             // 
@@ -843,7 +843,7 @@ namespace SMSGateway
 			e.Cancel=true;
 		}
 
-		private void button1_Click_1(object sender, EventArgs e)
+		private void cmdExit_Click(object sender, EventArgs e)
 		{
 			GatewayEnabled=false;
 			// Ends the UI thread after stopping the gateway, which is how Exit shuts the program

@@ -121,7 +121,7 @@ namespace SMSGateway.Tests
 
             try
             {
-                ClickOnExitTab("button1");
+                ClickOnExitTab("cmdExit");
                 Assert.Fail("Exit did not end the thread");
             }
             catch (ThreadAbortException)
