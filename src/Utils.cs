@@ -132,7 +132,7 @@ namespace SMSGateway
         {
             try
             {
-                string filename =  Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "errors.txt"); ;
+                string filename =  Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "errors.txt");
                 using (TextWriter writer = new StreamWriter(filename,true))
                 {
                     writer.WriteLine(Message);
@@ -347,17 +347,17 @@ namespace SMSGateway
 
                 HttpWebResponse httpResponse = (HttpWebResponse)httpRequest.GetResponse();
                 Stream httpReadStream = httpResponse.GetResponseStream();
-                StreamReader StreamReader = new StreamReader(httpReadStream);
+                StreamReader streamReader = new StreamReader(httpReadStream);
 
-                string line = StreamReader.ReadLine();
+                string line = streamReader.ReadLine();
                 while (line != null)
                 {
                     sbHTML.Append(line);
-                    line = StreamReader.ReadLine();
+                    line = streamReader.ReadLine();
                     if (line != null) sbHTML.Append("\r\n");
                 }
 
-                StreamReader.Close();
+                streamReader.Close();
 
             }
             catch (Exception ex)
@@ -373,7 +373,7 @@ namespace SMSGateway
         {
             try
             {
-                TimeZone time = TimeZone.CurrentTimeZone;
+                TimeZone timeZone = TimeZone.CurrentTimeZone;
 
                 string st = GETWebPage("http://timeserver.example/GetDateTime.asp").Replace("\r\n", "|");
                 string[] items = st.Split('|');
@@ -396,7 +396,7 @@ namespace SMSGateway
                     if (s != string.Empty)
                     {
                         DateTime t = DateTime.ParseExact(s, "yyyy.MM.dd HH:mm:ss", null);
-                        DateTime res = time.ToUniversalTime(t);
+                        DateTime res = timeZone.ToUniversalTime(t);
                         SYSTEMTIME syst = new SYSTEMTIME();
                         syst.FromDateTime(res);
                         SetSystemTime(ref syst);
