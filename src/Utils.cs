@@ -380,9 +380,9 @@ namespace SMSGateway
               
                 if (items.Length >= 4)
                 {
-                    string[] items2 = items[3].Split(' ');
-                    string[] datestring = items2[0].Split('.');
-                    string[] timestring = items2[1].Split(':');
+                    string[] dateAndTime = items[3].Split(' ');
+                    string[] datestring = dateAndTime[0].Split('.');
+                    string[] timestring = dateAndTime[1].Split(':');
                     for (int i = 0; i <= 2; i++)
                     {
                         if (datestring[i].Length == 1) datestring[i] = "0" + datestring[i];
